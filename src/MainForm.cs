@@ -1123,7 +1123,8 @@ namespace PlayInternetAudiobook
         /// </summary>
         private void MainForm_SizeChanged(object sender, EventArgs e)
         {
-            if (WindowState == FormWindowState.Minimized)
+            //已在托盘时（从托盘恢复、仍为最小化的窗口显示时）不再隐藏
+            if (WindowState == FormWindowState.Minimized && !notifyIcon.Visible)
             {
                 Hide();
                 notifyIcon.Visible = true;
@@ -1422,10 +1423,12 @@ namespace PlayInternetAudiobook
             {
                 // OpenOrCreate makes an empty file on first run; reading it throws and the catch
                 // leaves both lists empty.
-                FileStream fileStream = new FileStream(SoftConfig.savePlayDownList, FileMode.OpenOrCreate);
-                DataContractSerializer serializer = new DataContractSerializer(typeof(PlayDownList));
-                PlayDownList pdr = (PlayDownList) serializer.ReadObject(fileStream);
-                fileStream.Close();
+                PlayDownList pdr;
+                using (FileStream fileStream = new FileStream(SoftConfig.savePlayDownList, FileMode.OpenOrCreate))
+                {
+                    DataContractSerializer serializer = new DataContractSerializer(typeof(PlayDownList));
+                    pdr = (PlayDownList) serializer.ReadObject(fileStream);
+                }
                 playlist = pdr.PlayList;
                 downlist = pdr.DownList;
                 foreach (string item in playlist.Keys)
