@@ -28,6 +28,8 @@ namespace PlayInternetAudiobook.Tests
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
             site.Start(port);
+            //测试不再处理消息后，未完成的下载仍占着连接
+            ServicePointManager.DefaultConnectionLimit = 50;
             SoftConfig.tswUrl = "http://127.0.0.1:" + port;
             SoftConfig.tswSearchUrl = SoftConfig.tswUrl + "/Ys_so.asp?kwtype=0&keyword=";
         }
