@@ -81,8 +81,11 @@ namespace WMPLib
                 {
                     if (value.StartsWith("http", StringComparison.OrdinalIgnoreCase))
                     {
-                        path = Path.GetTempFileName() + Path.GetExtension(new Uri(value).AbsolutePath);
-                        new WebClient().DownloadFile(value, path);
+                        path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + Path.GetExtension(new Uri(value).AbsolutePath));
+                        using (WebClient client = new WebClient())
+                        {
+                            client.DownloadFile(value, path);
+                        }
                     }
                     using (TagLib.File file = TagLib.File.Create(path))
                     {
