@@ -1384,8 +1384,8 @@ namespace PlayInternetAudiobook
             for (int i = 0; i < lvPlayList.Items.Count; i++)
             {
                 ListViewItem item = lvPlayList.Items[i];
-                // Duplicate texts in the play list collapse to the last tag, while the index saved
-                // below still counts every row.
+                // Duplicate texts in the play list collapse to one row with the last tag, so the
+                // index saved below counts the rows that remain.
                 playlist[item.Text] = item.Tag.ToString();
             }
             for (int i = 0; i < lvDownList.Items.Count; i++)
@@ -1396,6 +1396,10 @@ namespace PlayInternetAudiobook
                 downlist.Add(item.Text, item.Tag.ToString());
             }
             int index = GetSelectIndex(lvPlayList);
+            if (index >= 0)
+            {
+                index = new List<string>(playlist.Keys).IndexOf(lvPlayList.Items[index].Text);
+            }
             try
             {
                 // Create truncates the existing file before writing, so a failure here can leave
@@ -1497,6 +1501,11 @@ namespace PlayInternetAudiobook
         private long preDownLoadBytes;
 
         /// <summary>
+        /// 是否有文件下载完毕
+        /// </summary>
+        private bool downLoadFinished;
+
+        /// <summary>
         /// 下载文件
         /// </summary>
         private void timerDown_Tick(object sender, EventArgs e)
@@ -1504,8 +1513,8 @@ namespace PlayInternetAudiobook
             //如果没有下载项目
             if (lvDownList.Items.Count < 1)
             {
-                //选中了下载完毕后自动关机
-                if (chkShutDown.Checked)
+                //选中了下载完毕后自动关机，并且有文件下载完毕
+                if (chkShutDown.Checked && downLoadFinished)
                 {
                     //关机之前保存播放列表与下载列表
                     SavePlayDownList();
@@ -1514,19 +1523,24 @@ namespace PlayInternetAudiobook
                 }
                 return;
             }
-            // Only the first row is ever downloaded; the list is a queue, and removing any row
-            // while df is live leaves df tied to the old first item.
+            // Only the first row is ever downloaded; the list is a queue, and removing the first
+            // row drops df, so the next tick starts on the new first row.
             ListViewItem lvi = lvDownList.Items[0];
             //如果下载控件没有启动
             if (df == null)
             {
                 noDownLoadChangeTime = 0;
                 preDownLoadBytes = 0;
-                // The tag holds "playId|downId|bookTitle" split on '|', so urls[0] resolves the
+                // The tag holds "downId|bookTitle" split on '|', so urls[0] resolves the
                 // download address and urls[1] names the target folder; empty segments are
                 // dropped, which shifts the later indexes if any part is empty.
                 string[] urls = lvi.Tag.ToString().Split(new string[] {"|"}, StringSplitOptions.RemoveEmptyEntries);
                 string downUrl = Url2Html.GetDownInfo(urls[0]);
+                //取不到下载地址时（如网络错误）下一秒重试
+                if (downUrl == "")
+                {
+                    return;
+                }
                 df = new DownFile(downUrl, SoftConfig.downPath + "/" + ToFileName(urls[1]), ToFileName(lvi.Text));
             }
             //如果下载控件完毕
@@ -1536,6 +1550,7 @@ namespace PlayInternetAudiobook
                 // new first row.
                 lvDownList.Items.Remove(lvi);
                 df = null;
+                downLoadFinished = true;
                 //取得下载完毕的WAV音频位置
                 string win = SoftConfig.downLoadCompleteWav;
                 //如果文件存在并且选择了于自动播放
@@ -1557,9 +1572,12 @@ namespace PlayInternetAudiobook
                 if (preDownLoadBytes == df.DownBytes)
                 {
                     // Counts seconds with no growth, since the timer fires every 1000 ms; the
-                    // counter is never reset while bytes keep arriving, so separate stalls add up
-                    // toward the limit.
+                    // counter is reset whenever bytes arrive, so only one unbroken stall counts.
                     noDownLoadChangeTime++;
+                }
+                else
+                {
+                    noDownLoadChangeTime = 0;
                 }
                 //如果下载停滞时间超过指定时间  重新连接：在构造函数里会自动继续下载
                 if (noDownLoadChangeTime > SoftConfig.downLoadOverTime)
@@ -1739,6 +1757,11 @@ namespace PlayInternetAudiobook
             for (int i = lvDownList.SelectedItems.Count - 1; i >= 0; i--)
             {
                 ListViewItem lvi = lvDownList.SelectedItems[i];
+                //移除正在下载的第一项时放弃该下载
+                if (lvi.Index == 0)
+                {
+                    df = null;
+                }
                 lvDownList.Items.Remove(lvi);
             }
         }

@@ -18,8 +18,7 @@ namespace PlayInternetAudiobook
         {
             Dictionary<string, string> dictionaryLib = new Dictionary<string, string>();
             // The blank placeholder entry is added first, so early returns still hold one entry.
-            // Any exception, including a duplicate key in Add, replaces the whole result with an
-            // empty dictionary instead.
+            // Any exception replaces the whole result with an empty dictionary instead.
             dictionaryLib.Add(" ", " ");
             string cnKeyword = "";
             cnKeyword = GetCn2Ansi(keyword, "%");
@@ -42,9 +41,8 @@ namespace PlayInternetAudiobook
                     // whole list.
                     key = m.Groups[2].Value.Split(new string[] { "<font" }, StringSplitOptions.RemoveEmptyEntries)[0];
                     value = tswUrl + m.Groups[1].Value;
-                    // Two matches with the same title make Add throw, which discards every result
-                    // found so far.
-                    dictionaryLib.Add(key, value);
+                    // Of two matches with the same title only the first is kept.
+                    if (!dictionaryLib.ContainsKey(key)) { dictionaryLib.Add(key, value); }
                 }
 
             }
@@ -76,11 +74,11 @@ namespace PlayInternetAudiobook
                 string value;
                 foreach (Match m in mc)
                 {
-                    // Keys take the form "第" + number + "集", so a repeated episode number throws
-                    // in Add and empties the list.
+                    // Keys take the form "第" + number + "集"; a repeated episode number keeps its
+                    // first address.
                     key = "第" + m.Groups[2].Value + "集";
                     value = tswUrl + m.Groups[1].Value;
-                    dictionaryLib.Add(key, value);
+                    if (!dictionaryLib.ContainsKey(key)) { dictionaryLib.Add(key, value); }
                 }
 
             }
@@ -144,11 +142,10 @@ namespace PlayInternetAudiobook
                 string value;
                 foreach (Match m in mc)
                 {
-                    // This follows the same key rule as GetPlayList, so a duplicate episode number
-                    // empties the whole list.
+                    // This follows the same key rule as GetPlayList, so both lists share their keys.
                     key = "第" + m.Groups[2].Value + "集";
                     value = tswUrl + m.Groups[1].Value;
-                    dictionaryLib.Add(key, value);
+                    if (!dictionaryLib.ContainsKey(key)) { dictionaryLib.Add(key, value); }
                 }
 
             }

@@ -380,15 +380,16 @@ namespace PlayInternetAudiobook
         {
             try
             {
-                ///计算下载速度
+                ///计算下载速度（字节/秒）
                 long currentTime = DateTime.Now.Ticks;
                 long currentBytes = e.BytesReceived;
                 // A zero tick difference throws DivideByZeroException, which the catch absorbs;
                 // downBytes and the other progress fields then keep their old values for that
                 // event.
-                speed = ((currentBytes - downBytes) * 1000000) / (currentTime - useTime);
+                speed = ((currentBytes - downBytes) * TimeSpan.TicksPerSecond) / (currentTime - useTime);
 
                 downBytes = currentBytes;//已经下载的大小
+                useTime = currentTime;//本次计算速度的时间
                 this.totalBytes = e.TotalBytesToReceive;//文件总大小
                 this.downProgress = e.ProgressPercentage;//百分比
                 
@@ -403,6 +404,11 @@ namespace PlayInternetAudiobook
         ///并写入ID3标签
         private void OnDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            //下载失败或取消时不算结束，停滞检测会重新下载
+            if (e.Error != null || e.Cancelled)
+            {
+                return;
+            }
             ID3Info mp3 = null;
 
             ///读取ID3信息
@@ -440,12 +446,10 @@ namespace PlayInternetAudiobook
             if(mp3!=null)
                 mp3.Save();
 
-            // Finish is set on every completion, including a failed or cancelled download, since e
-            // is never checked.
             this.finish = true;
         }
         #region 域访问器
-        ///下载时间
+        ///上次计算下载速度的时间
         public long UseTime
         {
             get { return useTime; }

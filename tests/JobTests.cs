@@ -52,11 +52,17 @@ namespace PlayInternetAudiobook.Tests
         public void Search_ListsOnlyMatchingBooks()
         {
             MainForm main = OpenMain();
-            Field<TextBox>(main, "txtSearch").Text = "三";
+            Assert.Equal(new[] { " ", "三国演义", "三体" }, Search(main, "三"));
+            //两个版本同名时仍列出
+            Assert.Equal(new[] { " ", "西游记" }, Search(main, "西游"));
+        }
+
+        private static string[] Search(MainForm main, string keyword)
+        {
+            Field<TextBox>(main, "txtSearch").Text = keyword;
             Field<Button>(main, "btnSearch").PerformClick();
             ListBox result = Field<ListBox>(main, "lstResult");
-            string[] books = result.Items.Cast<object>().Select(result.GetItemText).ToArray();
-            Assert.Equal(new[] { " ", "三国演义", "三体" }, books);
+            return result.Items.Cast<object>().Select(result.GetItemText).ToArray();
         }
 
         [Fact]
@@ -177,7 +183,14 @@ namespace PlayInternetAudiobook.Tests
             Click(main, "tsmiRemoveD");
             Assert.Equal(new[] { "三体-第2集", "三体-第4集" }, Texts(down));
             Call(main, "timerDown_Tick", null, EventArgs.Empty);
-            Assert.NotNull(Field<DownFile>(main, "df"));
+            Assert.Equal("三体-第2集", Field<DownFile>(main, "df").Name);
+            //移除正在下载的第一项，下一项重新开始下载
+            Click(main, "tsmiChooseZeroD");
+            down.Items[0].Selected = true;
+            Click(main, "tsmiRemoveD");
+            Assert.Null(Field<DownFile>(main, "df"));
+            Call(main, "timerDown_Tick", null, EventArgs.Empty);
+            Assert.Equal("三体-第4集", Field<DownFile>(main, "df").Name);
             Click(main, "tsmiRemoveAllD");
             Assert.Empty(down.Items);
             Assert.Null(Field<DownFile>(main, "df"));
@@ -189,9 +202,15 @@ namespace PlayInternetAudiobook.Tests
             MainForm main = OpenMain();
             File.Delete("ExitWindowsEx.log");
             Field<CheckBox>(main, "chkShutDown").Checked = true;
+            //没有下载过文件时不关机
             Call(main, "timerDown_Tick", null, EventArgs.Empty);
+            Assert.False(File.Exists("ExitWindowsEx.log"));
+            ListView files = Parse(main, "水浒", "水浒传");
+            files.Items[0].Selected = true;
+            Click(main, "tsmiAddDown");
+            Pump(() => File.Exists("ExitWindowsEx.log"));
             Assert.NotEqual(0, new FileInfo(SoftConfig.savePlayDownList).Length);
-            Assert.Equal(new[] { "ExitWindowsEx 1" }, File.ReadAllLines("ExitWindowsEx.log"));
+            Assert.Equal("ExitWindowsEx 1", File.ReadAllLines("ExitWindowsEx.log")[0]);
         }
 
         [Fact]

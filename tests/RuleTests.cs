@@ -115,5 +115,26 @@ namespace PlayInternetAudiobook.Tests
             Assert.NotSame(first, Field<DownFile>(main, "df"));
             Assert.Equal("三体-第1集", Field<DownFile>(main, "df").Name);
         }
+
+        [Fact]
+        public void Download_FailedOrUnresolvedDownloadIsNotFinished()
+        {
+            //文件不存在时下载失败，不算下载完毕
+            DownFile missing = new DownFile(SoftConfig.tswUrl + "/mp3/3_9.mp3?from=down", SoftConfig.downPath + "/三体", "三体-第9集");
+            DateTime until = DateTime.Now.AddSeconds(2);
+            Pump(() => DateTime.Now > until);
+            Assert.False(missing.Finish);
+
+            //下载页不存在时该项留在下载列表中
+            Dictionary<string, string> down = new Dictionary<string, string> { { "三体-第9集", SoftConfig.tswUrl + "/down/3_9.html|三体" } };
+            using (FileStream file = new FileStream(SoftConfig.savePlayDownList, FileMode.Create))
+            {
+                new DataContractSerializer(typeof(PlayDownList)).WriteObject(file, new PlayDownList(new Dictionary<string, string>(), down, -1));
+            }
+            MainForm main = OpenMain();
+            Call(main, "timerDown_Tick", null, EventArgs.Empty);
+            Assert.Null(Field<DownFile>(main, "df"));
+            Assert.Equal(new[] { "三体-第9集" }, Texts(Field<ListView>(main, "lvDownList")));
+        }
     }
 }

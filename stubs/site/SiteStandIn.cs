@@ -1,7 +1,8 @@
 // Stand-in for the audiobook site that SoftConfig names (tswUrl, tswSearchUrl): a small HTTP server
 // on 127.0.0.1 that serves the catalogue in catalogue.txt as GB2312 pages that SoftConfig's regexes
 // read (search results, a book's play and download links, play and download pages) and MP3
-// episodes of silent MPEG audio frames that it makes.
+// episodes of silent MPEG audio frames that it makes. A book's page repeats its latest episode's play
+// and download links at its foot, so that episode number is listed twice.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -113,6 +114,8 @@ namespace PlayInternetAudiobook
                 {
                     html.AppendFormat("<li><a href='/down/{0}_{1}.html' target='_blank'>下载{1}集</a></li>\n", book + 1, n);
                 }
+                html.AppendFormat("<p>最新：<a href='/play/{0}_{1}.html' target='_blank'>[第{1}集]</a></p>\n", book + 1, episodes[book]);
+                html.AppendFormat("<p><a href='/down/{0}_{1}.html' target='_blank'>下载{1}集</a></p>\n", book + 1, episodes[book]);
             }
             else if ((m = Regex.Match(path, @"^/(play|down|mp3)/(\d+)_(\d+)\.(html|mp3)$")).Success && Episode(m) > 0)
             {
