@@ -96,8 +96,8 @@ namespace PlayInternetAudiobook
         private ToolStripMenuItem tsmiRemoveAllD;
         private GroupBox grpDownConfig;
         private CheckBox chkShutDown;
-        private CheckBox chkPlayWmv;
-        private ColumnHeader colSpeed;
+        private CheckBox chkPlayWav;
+        private ColumnHeader colDownBytes;
 
         protected override void Dispose(bool disposing)
         {
@@ -161,7 +161,7 @@ namespace PlayInternetAudiobook
             this.colTitle = new System.Windows.Forms.ColumnHeader();
             this.colSize = new System.Windows.Forms.ColumnHeader();
             this.colProgress = new System.Windows.Forms.ColumnHeader();
-            this.colSpeed = new System.Windows.Forms.ColumnHeader();
+            this.colDownBytes = new System.Windows.Forms.ColumnHeader();
             this.cmsDownList = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.tsmiChooseAllD = new System.Windows.Forms.ToolStripMenuItem();
             this.tsmiChooseZeroD = new System.Windows.Forms.ToolStripMenuItem();
@@ -186,7 +186,7 @@ namespace PlayInternetAudiobook
             this.tssLblTip = new System.Windows.Forms.ToolStripStatusLabel();
             this.grpDownConfig = new System.Windows.Forms.GroupBox();
             this.chkShutDown = new System.Windows.Forms.CheckBox();
-            this.chkPlayWmv = new System.Windows.Forms.CheckBox();
+            this.chkPlayWav = new System.Windows.Forms.CheckBox();
             this.cmsIcon.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.tbProgress)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.tbVolume)).BeginInit();
@@ -619,7 +619,7 @@ namespace PlayInternetAudiobook
             this.colTitle,
             this.colSize,
             this.colProgress,
-            this.colSpeed});
+            this.colDownBytes});
             this.lvDownList.ContextMenuStrip = this.cmsDownList;
             this.lvDownList.FullRowSelect = true;
             this.lvDownList.Location = new System.Drawing.Point(15, 20);
@@ -647,11 +647,11 @@ namespace PlayInternetAudiobook
             this.colProgress.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
             this.colProgress.Width = 50;
             //
-            // colSpeed
+            // colDownBytes
             //
-            this.colSpeed.Text = "已下载";
-            this.colSpeed.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
-            this.colSpeed.Width = 75;
+            this.colDownBytes.Text = "已下载";
+            this.colDownBytes.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
+            this.colDownBytes.Width = 75;
             //
             // cmsDownList
             //
@@ -662,7 +662,7 @@ namespace PlayInternetAudiobook
             this.tss11111,
             this.tsmiRemoveD,
             this.tsmiRemoveAllD});
-            this.cmsDownList.Name = "cmsPlayList";
+            this.cmsDownList.Name = "cmsDownList";
             this.cmsDownList.Size = new System.Drawing.Size(131, 120);
             //
             // tsmiChooseAllD
@@ -833,7 +833,7 @@ namespace PlayInternetAudiobook
             // grpDownConfig
             //
             this.grpDownConfig.Controls.Add(this.chkShutDown);
-            this.grpDownConfig.Controls.Add(this.chkPlayWmv);
+            this.grpDownConfig.Controls.Add(this.chkPlayWav);
             this.grpDownConfig.Location = new System.Drawing.Point(411, 508);
             this.grpDownConfig.Name = "grpDownConfig";
             this.grpDownConfig.Size = new System.Drawing.Size(406, 48);
@@ -852,18 +852,18 @@ namespace PlayInternetAudiobook
             this.chkShutDown.Text = "下载完毕后自动关机";
             this.chkShutDown.UseVisualStyleBackColor = true;
             //
-            // chkPlayWmv
+            // chkPlayWav
             //
-            this.chkPlayWmv.AutoSize = true;
-            this.chkPlayWmv.Checked = true;
-            this.chkPlayWmv.CheckState = System.Windows.Forms.CheckState.Checked;
-            this.chkPlayWmv.Location = new System.Drawing.Point(15, 20);
-            this.chkPlayWmv.Name = "chkPlayWmv";
-            this.chkPlayWmv.Size = new System.Drawing.Size(132, 16);
-            this.chkPlayWmv.TabIndex = 0;
-            this.chkPlayWmv.TabStop = false;
-            this.chkPlayWmv.Text = "下载完毕播放提示音";
-            this.chkPlayWmv.UseVisualStyleBackColor = true;
+            this.chkPlayWav.AutoSize = true;
+            this.chkPlayWav.Checked = true;
+            this.chkPlayWav.CheckState = System.Windows.Forms.CheckState.Checked;
+            this.chkPlayWav.Location = new System.Drawing.Point(15, 20);
+            this.chkPlayWav.Name = "chkPlayWav";
+            this.chkPlayWav.Size = new System.Drawing.Size(132, 16);
+            this.chkPlayWav.TabIndex = 0;
+            this.chkPlayWav.TabStop = false;
+            this.chkPlayWav.Text = "下载完毕播放提示音";
+            this.chkPlayWav.UseVisualStyleBackColor = true;
             //
             // MainForm
             //
@@ -1185,12 +1185,12 @@ namespace PlayInternetAudiobook
             // Indexing -1 or Count throws rather than yielding null, so this null check never
             // fires; the buttons are disabled at the ends by SetControlsState, which keeps normal
             // clicks in range.
-            ListViewItem selelct = lvPlayList.Items[select];
-            if (selelct == null)
+            ListViewItem selectItem = lvPlayList.Items[select];
+            if (selectItem == null)
             {
                 return;
             }
-            selelct.Checked = true;
+            selectItem.Checked = true;
             setPlayUrl();
         }
 
@@ -1207,12 +1207,12 @@ namespace PlayInternetAudiobook
             ListViewItem listViewItem = lvPlayList.Items[select];
             listViewItem.Checked = false;
             select++;
-            ListViewItem selelct = lvPlayList.Items[select];
-            if (selelct == null)
+            ListViewItem selectItem = lvPlayList.Items[select];
+            if (selectItem == null)
             {
                 return;
             }
-            selelct.Checked = true;
+            selectItem.Checked = true;
             setPlayUrl();
         }
 
@@ -1552,12 +1552,12 @@ namespace PlayInternetAudiobook
                 df = null;
                 downLoadFinished = true;
                 //取得下载完毕的WAV音频位置
-                string win = SoftConfig.downLoadCompleteWav;
+                string wav = SoftConfig.downLoadCompleteWav;
                 //如果文件存在并且选择了于自动播放
-                if (File.Exists(win) && chkPlayWmv.Checked)
+                if (File.Exists(wav) && chkPlayWav.Checked)
                 {
                     WindowsMediaPlayer mp = new WindowsMediaPlayerClass();
-                    mp.URL = win;
+                    mp.URL = wav;
                     mp.controls.play();
                 }
             }
