@@ -178,11 +178,11 @@ namespace PlayInternetAudiobook
             const int SB_VERT = 1;
             const int SB_ENDSCROLL = 8;
             const int SB_THUMBTRACK = 5;
-            System.IntPtr wParam, lParam = new System.IntPtr(0);
+            System.IntPtr wParam, lParam = System.IntPtr.Zero;
             ScrollInfo.SCROLLINFO scroll = new ScrollInfo.SCROLLINFO();
             // GetScrollInfo needs cbSize set to the structure size to fill it.
             scroll.cbSize = (uint)System.Runtime.InteropServices.Marshal.SizeOf(scroll);
-            scroll.fMask = (uint)(ScrollInfo.SIF_POS | ScrollInfo.SIF_PAGE | ScrollInfo.SIF_RANGE | ScrollInfo.SIF_TRACKPOS);
+            scroll.fMask = ScrollInfo.SIF_POS | ScrollInfo.SIF_PAGE | ScrollInfo.SIF_RANGE | ScrollInfo.SIF_TRACKPOS;
 
             ScrollInfo.GetScrollInfo(handle, SB_VERT, ref scroll);//取得当前的滚动信息
             // Advance while the bottom is not reached; otherwise end the scroll and resend the

@@ -148,7 +148,7 @@ namespace PlayInternetAudiobook
             this.btnShowList = new System.Windows.Forms.Button();
             this.grpFileList = new System.Windows.Forms.GroupBox();
             this.lvFileList = new System.Windows.Forms.ListView();
-            this.colFile = ((System.Windows.Forms.ColumnHeader)(new System.Windows.Forms.ColumnHeader()));
+            this.colFile = new System.Windows.Forms.ColumnHeader();
             this.cmsChooseAll = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.tsmiAllTrue = new System.Windows.Forms.ToolStripMenuItem();
             this.tsmiAllFalse = new System.Windows.Forms.ToolStripMenuItem();
@@ -171,7 +171,7 @@ namespace PlayInternetAudiobook
             this.tsmiRemoveAllD = new System.Windows.Forms.ToolStripMenuItem();
             this.grpPlayList = new System.Windows.Forms.GroupBox();
             this.lvPlayList = new System.Windows.Forms.ListView();
-            this.columnHeader1 = ((System.Windows.Forms.ColumnHeader)(new System.Windows.Forms.ColumnHeader()));
+            this.columnHeader1 = new System.Windows.Forms.ColumnHeader();
             this.cmsPlayList = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.tsmiChooseAll = new System.Windows.Forms.ToolStripMenuItem();
             this.tsmiChooseZero = new System.Windows.Forms.ToolStripMenuItem();
@@ -1140,7 +1140,7 @@ namespace PlayInternetAudiobook
         private void tbProgress_Scroll(object sender, EventArgs e)
         {
             // Trackbar units are whole seconds, since its Maximum is set from the duration.
-            wmp.Ctlcontrols.currentPosition = double.Parse(tbProgress.Value.ToString());
+            wmp.Ctlcontrols.currentPosition = tbProgress.Value;
         }
 
 

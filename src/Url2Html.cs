@@ -20,8 +20,7 @@ namespace PlayInternetAudiobook
             // The blank placeholder entry is added first, so early returns still hold one entry.
             // Any exception replaces the whole result with an empty dictionary instead.
             dictionaryLib.Add(" ", " ");
-            string cnKeyword = "";
-            cnKeyword = GetCn2Ansi(keyword, "%");
+            string cnKeyword = GetCn2Ansi(keyword, "%");
             // An empty keyword encodes to "", so no request is sent and only the placeholder is
             // returned.
             if (cnKeyword == "") { return dictionaryLib; }
