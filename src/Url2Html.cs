@@ -222,8 +222,8 @@ namespace PlayInternetAudiobook
             string sTotHtml = "";
             try
             {
-                WebRequest rssReq = WebRequest.Create(url);
-                response = rssReq.GetResponse();
+                WebRequest request = WebRequest.Create(url);
+                response = request.GetResponse();
                 // Pages are decoded as GB2312 whatever the response headers say.
                 objSr = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("GB2312"));
                 sTotHtml = objSr.ReadToEnd();
